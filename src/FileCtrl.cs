@@ -1,7 +1,6 @@
 using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 using SpringGUI;
-using SpringGUI.Examples;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -12,6 +11,7 @@ using System.Security.Cryptography;
 using System.Text;
 using UnityEngine;
 using UnityEngine.UI;
+using Debug = UnityEngine.Debug;
 
 
 /// <summary>
@@ -205,6 +205,7 @@ public class FileCtrl : MonoBehaviour
     //open lpk in archives
     public void PopulateLpkCollectionEntry(UITree UITree)
     {
+        UITree.gameObject.SetActive(true);
         UITree.SetKey(KeyCode.J, KeyCode.M);
 
         List<string> list = new List<string>();

@@ -14,7 +14,6 @@ using ExposedList36S = Spine36.ExposedList<Spine36.Skin>;
 
 using ExposedList37 = Spine37.ExposedList<Spine37.Animation>;
 using ExposedList37S = Spine37.ExposedList<Spine37.Skin>;
-using UnityEngine.Networking;
 using NAudio.Wave;
 
 /// <summary>

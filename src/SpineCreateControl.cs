@@ -137,7 +137,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         byte[][] pngs = new byte[pages.Count][];
         for (int i = 0; i < pages.Count; i++)
         {
-            var path = rootPath + "\\" + pages[i];
+            var path = Path.Combine(rootPath, pages[i]);
             // A missing page file leaves its slot null, so pngs stays index-aligned with pages.
             if (File.Exists(path)) pngs[i] = File.ReadAllBytes(path);
         }
@@ -371,6 +371,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
 
     public void FixScale(float radio2)
     {
+        var spineAnimation = curControl.GetSpineAnimTransform();
         animSizeScal = radio2;
         var tempMR = spineAnimation.GetComponent<MeshRenderer>();
         var trans = (tempMR.bounds.center + tempMR.bounds.extents);
@@ -487,7 +488,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
 
     public void PlaySound(string name)
     {
-        StartVoice(LoadSound2(curSkelPath + name));
+        StartVoice(LoadSound2(Path.Combine(Path.GetDirectoryName(curSkelPath) ?? "", name)));
     }
 
     private void StartVoice(AudioClip acVoice)
@@ -514,7 +515,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         // Rooted paths are read from disk. Other paths are looked up in FileByteDict.
         if (!string.IsNullOrEmpty(root))
         {
-            var moc = Path.GetFileNameWithoutExtension(soundPath);
+            var moc = soundPath;
             if (!File.Exists(moc)) return null;
             bytes = File.ReadAllBytes(moc);
         }

@@ -123,10 +123,10 @@ public class SpineCreateControl42 : SpineControlBase
         // Destroy the previous repack's material and texture before the out parameters overwrite
         // the references, or each call leaves them behind.
         if (runtimeMaterial)
-            Destroy(runtimeMaterial);
+            UnityEngine.Object.Destroy(runtimeMaterial);
 
         if (runtimeAtlas)
-            Destroy(runtimeAtlas);
+            UnityEngine.Object.Destroy(runtimeAtlas);
 
         //v4.2 
         var repackedSkin = Spine42.Unity.AttachmentTools.AtlasUtilities.GetRepackedSkin(s, "Repacked skin", spineAnimation.SkeletonDataAsset.atlasAssets[0].PrimaryMaterial, out runtimeMaterial, out runtimeAtlas, 1024, 2, TextureFormat.RGBA32, false, true, false);
