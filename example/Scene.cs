@@ -211,8 +211,8 @@ public class Scene
         if (tf != null)
         {
             dynamic anim = spine.curControl.GetType().GetField("spineAnimation").GetValue(spine.curControl);
-            sb.AppendLine($"{spine.GetVersion()} animation: {anim.AnimationName} skin: {anim.skeleton.Skin?.Name} " +
-                $"scale: {tf.localScale.y:0.00} rotation: {tf.localRotation.eulerAngles.z:0} position: {tf.position}");
+            sb.AppendLine($"{spine.GetVersion()} animation: {anim.AnimationName} skin: {anim.skeleton.Skin?.Name} shader: " +
+                $"{spine.material.shader.name} speed: {anim.timeScale} scale: {tf.localScale.y:0.00} rotation: {tf.localRotation.eulerAngles.z:0} position: {tf.position}");
         }
         else if (spine.version != null) sb.AppendLine(spine.GetVersion());
         var voice = spine.asVoice;

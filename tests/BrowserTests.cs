@@ -9,8 +9,6 @@ using Xunit;
 
 public class BrowserTests
 {
-    static string Shown(Scene scene) => scene.Show();
-
     static UITreeNode Node(Scene scene, string label) => scene.Find(label).GetComponentInParent<UITreeNode>();
 
     [Fact]
@@ -51,12 +49,12 @@ public class BrowserTests
         var scene = Data.Open(Data.Path("models"));
         scene.Run("click haru.moc3");
         Assert.Equal(Data.Path("models/haru/haru.model3.json"), scene.spine.curSkelPath);
-        string shown = Shown(scene);
+        string shown = scene.Show();
         foreach (var label in new[] { "motion_Idle", "idle.motion3", "motion_Tap", "tap.motion3", "--otherMotion", "extra.motion3", "--otherSound", "other" })
             Assert.Contains("\"" + label + "\"", shown);
         scene.Run("click shizuku.moc");
-        Assert.Contains("\"motion_idle\"", Shown(scene));
-        Assert.DoesNotContain("\"extra.motion3\"", Shown(scene));
+        Assert.Contains("\"motion_idle\"", scene.Show());
+        Assert.DoesNotContain("\"extra.motion3\"", scene.Show());
         scene.Run("click hero.json");
         Assert.Equal("Spine:3.8.99", scene.spine.GetVersion());
     }
@@ -93,7 +91,7 @@ public class BrowserTests
         Assert.True(scene.files.unpackLpkBtn.activeSelf);
         Assert.True(scene.files.modelInPackageTree.gameObject.activeSelf);
         scene.Run("click b.model3.json");
-        Assert.Contains("\"nod.motion3\"", Shown(scene));
+        Assert.Contains("\"nod.motion3\"", scene.Show());
         Assert.Equal("b/b.model3.json", scene.spine.curSkelPath);
         scene.Run("click nod.motion3");
         Assert.Equal(22050, scene.spine.asVoice.clip.frequency);
@@ -101,7 +99,7 @@ public class BrowserTests
         scene.Run("click single.wpk");
         Player.Frame();
         Assert.False(scene.files.modelInPackageTree.gameObject.activeSelf);
-        Assert.Contains("\"MotionG_Smile\"", Shown(scene));
+        Assert.Contains("\"MotionG_Smile\"", scene.Show());
     }
 
     [Fact]
@@ -116,7 +114,7 @@ public class BrowserTests
         Assert.Equal("b/b.model3.json", scene.spine.curSkelPath);
         scene.Run("key J");
         Assert.Equal("a/a.model.json", scene.spine.curSkelPath);
-        Assert.Contains("\"MotionG_wave\"", Shown(scene));
+        Assert.Contains("\"MotionG_wave\"", scene.Show());
     }
 
     [Fact]

@@ -31,6 +31,7 @@ public class ConfigTests
         var model = new ModelSettingJson(File.ReadAllText(Data.Path("models/shizuku/shizuku.model.json")));
         Assert.Equal(1, model.GetMotionNum_InGroupX("idle"));
         Assert.Equal("sounds/idle.wav", model.GetMotionSound("idle", 0));
+        Assert.Equal("Hi", model.GetMotionText("idle", 0));
         Assert.Equal(0, model.GetMotionNum_InGroupX("none"));
         Assert.Null(model.GetMotionFile("idle", 1));
         Assert.Null(new ModelSettingJson(null).GetMotionGroupNames());

@@ -28,6 +28,8 @@ public class SkeletonTests
         Assert.Equal(new[] { "body", "head" }, spine.slotNames);
         Assert.Equal("idle", (string)Data.Anim(scene).AnimationName);
         Assert.Equal(1f, spine.process);
+        // Every page's image is read beside the atlas.
+        Assert.All(spine.textures2, t => Assert.Equal(32, t.height));
         // Fitted: the skeleton fills the view's height (2 * orthographicSize), centred on the viewer.
         var bounds = spine.curControl.GetSpineAnimTransform().GetComponent<MeshRenderer>().bounds;
         Assert.Equal(10f, bounds.size.y, 3);
