@@ -147,6 +147,8 @@ public class Scene
 
     public void Hover(string label) => Find(label).GetComponentInParent<IPointerEnterHandler>().OnPointerEnter(new PointerEventData());
 
+    public void Leave(string label) => Find(label).GetComponentInParent<IPointerExitHandler>().OnPointerExit(new PointerEventData());
+
     public void Slide(string label, float value) => Find(label).transform.parent.GetComponentInChildren<Slider>().value = value;
 
     public void Drag(string name, float dx, float dy) =>
@@ -182,6 +184,11 @@ public class Scene
             case "frames": Player.Frames(int.Parse(rest)); return "";
             case "click": Click(rest); break;
             case "hover": Hover(rest); break;
+            case "leave": Leave(rest); break;
+            case "pointer":
+                var p = rest.Split(' ');
+                Input.mousePosition = new Vector3(float.Parse(p[0], CultureInfo.InvariantCulture), float.Parse(p[1], CultureInfo.InvariantCulture), 0);
+                break;
             case "key": Input.PressKey(Enum.Parse<KeyCode>(rest)); break;
             case "slide":
                 int cut = rest.LastIndexOf(' ');

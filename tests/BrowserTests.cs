@@ -188,7 +188,7 @@ public class BrowserTests
         Assert.Equal("moveCursor", Cursor.texture.name);
         scene.Run("drag Panel 10 20");
         Assert.Equal(new Vector3(10, 20, 0).ToString(), scene.panel.transform.position.ToString());
-        scene.panel.GetComponent<DragMove>().OnPointerExit(null);
+        scene.Run("leave Panel");
         Assert.Null(Cursor.texture);
     }
 
@@ -196,7 +196,7 @@ public class BrowserTests
     public void ShowsTheTooltipBesideThePointer()
     {
         var scene = Data.Open(Data.Path("sound"));
-        Input.mousePosition = new Vector3(1850, 100, 0);
+        scene.Run("pointer 1850 100");
         scene.Run("hover ?");
         Assert.True(scene.tooltip.activeSelf);
         var text = scene.tooltip.GetComponentInChildren<Text>();
@@ -206,7 +206,7 @@ public class BrowserTests
         // Past the screen's right edge: the panel flips to the pointer's left.
         Assert.Equal(1866 - size.x - 16, scene.tooltip.transform.position.x);
         Assert.Equal(116, scene.tooltip.transform.position.y);
-        scene.help.OnPointerExit(null);
+        scene.Run("leave ?");
         Assert.False(scene.tooltip.activeSelf);
     }
 }
