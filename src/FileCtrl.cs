@@ -45,7 +45,7 @@ public class FileCtrl : MonoBehaviour
         relatedFileTree.gameObject.SetActive(false);
     }
 
-    private void OnDisable()
+    private void OnDestroy()
     {
         CancelListener();
     }
@@ -404,19 +404,21 @@ public class FileCtrl : MonoBehaviour
                 string motionFile = FromDictionary(state, "motionFile");
                 string soundFile = FromDictionary(state, "soundFile");
                 string text = FromDictionary(state, "text");
-                if (string.IsNullOrEmpty(motionFile))
+                // A motion among the model's motion files gets the anim icon, one missing from them the
+                // missing icon, and an entry without a motion neither.
+                if (!string.IsNullOrEmpty(motionFile))
                 {
                     if (this.config.currentModel.motionFiles != null
-                        && !this.config.currentModel.motionFiles.Contains(Path.GetFileNameWithoutExtension(motionFile)))
+                        && !this.config.currentModel.motionFiles.Any(f => f.Contains(Path.GetFileNameWithoutExtension(motionFile))))
                     {
                         treeNode.togImg.gameObject.SetActive(true);
                         treeNode.togImg.sprite = treeNode.missIcon;
                     }
-                }
-                else
-                {
-                    treeNode.togImg.gameObject.SetActive(true);
-                    treeNode.togImg.sprite = treeNode.animIcon;
+                    else
+                    {
+                        treeNode.togImg.gameObject.SetActive(true);
+                        treeNode.togImg.sprite = treeNode.animIcon;
+                    }
                 }
 
                 if (soundFile != null
@@ -521,10 +523,11 @@ public class FileCtrl : MonoBehaviour
 
 
 
+    private Coroutine loopAllCharacters;
     public void OnLoopAllCharacters()
     {
-        StopCoroutine(PlayAllCharacterAnims());
-        StartCoroutine(PlayAllCharacterAnims());
+        if (loopAllCharacters != null) StopCoroutine(loopAllCharacters);
+        loopAllCharacters = StartCoroutine(PlayAllCharacterAnims());
     }
 
     private IEnumerator PlayAllCharacterAnims()

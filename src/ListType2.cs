@@ -14,7 +14,7 @@ public class ListType2 : MonoBehaviour
     public void PopulateData(List<string> slotNames, Action<string> callback)
     {
         // Coroutines cannot start on an inactive object, so the call is ignored then.
-        if (!gameObject.activeSelf) return;
+        if (!gameObject.activeInHierarchy) return;
         // Stopping an unfinished fill keeps two fills from writing into Content at once.
         if (listRoutine != null) StopCoroutine(listRoutine);
         listRoutine = StartCoroutine(ShownList(itemPrefab, slotNames, curSelectedObj, callback));
@@ -59,7 +59,7 @@ public class ListType2 : MonoBehaviour
 
     public void PopulateSliderData(List<string> slotNames, Action<string, float> callback)
     {
-        if (!gameObject.activeSelf) return;
+        if (!gameObject.activeInHierarchy) return;
         if (sliderListRoutine != null) StopCoroutine(sliderListRoutine);
         sliderListRoutine = StartCoroutine(ShownSliderList(sliderPrefab, slotNames, curSelectedObj, callback));
     }

@@ -33,6 +33,10 @@ public class SpineControlBase
     public Transform parentTF;
     public Transform curSpineAnimTF;
     public bool loading;
+    /// <summary>
+    /// True from PlayAllAnims until the last animation ends or another skeleton loads.
+    /// </summary>
+    public bool playingAllAnims;
 
     private string s_______________________________;
     public void LoadSpine(TextAsset atlasText, Texture2D[] textures, TextAsset skeletonJson, byte[] bytes_Skel, Material material, Shader[] shaders, Transform transform)
@@ -47,6 +51,7 @@ public class SpineControlBase
         // The material must not be null here, because its shader is read into tmpShader.
         this.tmpShader = this.material.shader;
         loading = false;
+        playingAllAnims = false;
         // All assets are stored before this call, so the overriding loader can read them from the
         // fields.
         LoadSpine();

@@ -127,6 +127,7 @@ public class SpineCreateControl35 : SpineControlBase
     /// </summary>
     public override void ResetAnim()
     {
+        var slots = spineAnimation.skeleton.Slots;
         atlasAsset = Spine35.Unity.AtlasAsset.CreateRuntimeInstance(atlasText, textures2, tmpShader, true);
         runtimeSDA = Spine35.Unity.SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new Spine35.Unity.AtlasAsset[] { atlasAsset };
@@ -134,6 +135,11 @@ public class SpineCreateControl35 : SpineControlBase
         runtimeSDA.GetSkeletonData(false);
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
+        // The rebuilt skeleton takes back the chosen skin and the slot alphas, and the new state a
+        // running play-all.
+        SelectSkin(selectedSkin);
+        foreach (var slot in slots) SetSlots(slot.Data.Name, slot.A);
+        if (playingAllAnims) spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 
     /// <summary>
@@ -270,8 +276,10 @@ public class SpineCreateControl35 : SpineControlBase
     public override void PlayAllAnims()
     {
         curAnimIndex = 0;
+        playingAllAnims = true;
         spineAnimation.AnimationName = "";
         PlayNextAnimation();
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 
@@ -300,6 +308,7 @@ public class SpineCreateControl35 : SpineControlBase
         {
             // 所有动画播放完毕，停止播放并解除事件监听
             spineAnimation.AnimationState.Complete -= OnAnimationComplete;
+            playingAllAnims = false;
         }
     }
 
@@ -426,6 +435,7 @@ public class SpineCreateControl36 : SpineControlBase
 
     public override void ResetAnim()
     {
+        var slots = spineAnimation.skeleton.Slots;
         atlasAsset = Spine36.Unity.AtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = Spine36.Unity.SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new Spine36.Unity.AtlasAsset[] { atlasAsset };
@@ -433,6 +443,11 @@ public class SpineCreateControl36 : SpineControlBase
         runtimeSDA.GetSkeletonData(false);
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
+        // The rebuilt skeleton takes back the chosen skin and the slot alphas, and the new state a
+        // running play-all.
+        SelectSkin(selectedSkin);
+        foreach (var slot in slots) SetSlots(slot.Data.Name, slot.A);
+        if (playingAllAnims) spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 
     public override void FixAnimSpeed(float radio)
@@ -536,8 +551,10 @@ public class SpineCreateControl36 : SpineControlBase
     public override void PlayAllAnims()
     {
         curAnimIndex = 0;
+        playingAllAnims = true;
         spineAnimation.AnimationName = "";
         PlayNextAnimation();
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 
@@ -562,6 +579,7 @@ public class SpineCreateControl36 : SpineControlBase
         {
             // 所有动画播放完毕，停止播放并解除事件监听
             spineAnimation.AnimationState.Complete -= OnAnimationComplete;
+            playingAllAnims = false;
         }
     }
 
@@ -700,6 +718,7 @@ public class SpineCreateControl37 : SpineControlBase
 
     public override void ResetAnim()
     {
+        var slots = spineAnimation.skeleton.Slots;
         atlasAsset = Spine37.Unity.SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = Spine37.Unity.SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         // This runtime declares atlasAssets as AtlasAssetBase, so the array uses that element
@@ -709,6 +728,11 @@ public class SpineCreateControl37 : SpineControlBase
         runtimeSDA.GetSkeletonData(false);
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
+        // The rebuilt skeleton takes back the chosen skin and the slot alphas, and the new state a
+        // running play-all.
+        SelectSkin(selectedSkin);
+        foreach (var slot in slots) SetSlots(slot.Data.Name, slot.A);
+        if (playingAllAnims) spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 
     public override void FixAnimSpeed(float radio)
@@ -820,8 +844,10 @@ public class SpineCreateControl37 : SpineControlBase
     public override void PlayAllAnims()
     {
         curAnimIndex = 0;
+        playingAllAnims = true;
         spineAnimation.AnimationName = "";
         PlayNextAnimation();
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 
@@ -846,6 +872,7 @@ public class SpineCreateControl37 : SpineControlBase
         {
             // 所有动画播放完毕，停止播放并解除事件监听
             spineAnimation.AnimationState.Complete -= OnAnimationComplete;
+            playingAllAnims = false;
         }
     }
 

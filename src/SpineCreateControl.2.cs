@@ -22,7 +22,9 @@ public class SpineCreateControl21 : SpineControlBase
 	/// </summary>
 	public override void LoadSpine()
 	{
-		LoadSpineAsync();
+		Task task = LoadSpineAsync();
+		// An error before the first await is thrown here, so the caller sees it as with the other runtimes.
+		if (task.IsFaulted) task.GetAwaiter().GetResult();
 	}
 
 	public async Task LoadSpineAsync()
@@ -128,6 +130,7 @@ public class SpineCreateControl21 : SpineControlBase
 
 	public override void ResetAnim()
 	{
+		var slots = spineAnimation.skeleton.Slots;
 		atlasAsset = Spine21.AtlasAsset.CreateRuntimeInstance(atlasText, textures2, tmpShader, true);
 
 		runtimeSDA = Spine21.SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
@@ -138,6 +141,11 @@ public class SpineCreateControl21 : SpineControlBase
 		runtimeSDA.GetSkeletonData(false);
 		spineAnimation.skeletonDataAsset = runtimeSDA;
 		spineAnimation.Reset();
+		// The rebuilt skeleton takes back the chosen skin and the slot alphas, and the new state a
+		// running play-all.
+		SelectSkin(selectedSkin);
+		foreach (var slot in slots) SetSlots(slot.Data.Name, slot.A);
+		if (playingAllAnims) spineAnimation.state.Complete += OnAnimationComplete;
 	}
 
 	/// <summary>
@@ -279,10 +287,12 @@ public class SpineCreateControl21 : SpineControlBase
 	public override void PlayAllAnims()
 	{
 		curAnimIndex = 0;
+		playingAllAnims = true;
 		// The name is cleared first so the equality check in PlayNextAnimation does not skip index
 		// 0.
 		spineAnimation.AnimationName = "";
 		PlayNextAnimation();
+		spineAnimation.state.Complete -= OnAnimationComplete;
 		spineAnimation.state.Complete += OnAnimationComplete;
 	}
 
@@ -309,6 +319,7 @@ public class SpineCreateControl21 : SpineControlBase
 			// After the last animation the handler is removed, so later completions no longer
 			// advance curAnimIndex.
 			spineAnimation.state.Complete -= OnAnimationComplete;
+			playingAllAnims = false;
 		}
 	}
 	/// <summary>
@@ -428,6 +439,7 @@ public class SpineCreateControl30 : SpineControlBase
 	/// </summary>
 	public override void ResetAnim()
 	{
+		var slots = spineAnimation.skeleton.Slots;
 		atlasAsset = Spine30.Unity.AtlasAsset.CreateRuntimeInstance(atlasText, textures2, tmpShader, true);
 
 		runtimeSDA = Spine30.Unity.SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
@@ -436,6 +448,11 @@ public class SpineCreateControl30 : SpineControlBase
 		runtimeSDA.GetSkeletonData(false);
 		spineAnimation.skeletonDataAsset = runtimeSDA;
 		spineAnimation.Initialize(true);
+		// The rebuilt skeleton takes back the chosen skin and the slot alphas, and the new state a
+		// running play-all.
+		SelectSkin(selectedSkin);
+		foreach (var slot in slots) SetSlots(slot.Data.Name, slot.A);
+		if (playingAllAnims) spineAnimation.AnimationState.Complete += OnAnimationComplete;
 	}
 
 	/// <summary>
@@ -556,8 +573,10 @@ public class SpineCreateControl30 : SpineControlBase
 	public override void PlayAllAnims()
 	{
 		curAnimIndex = 0;
+		playingAllAnims = true;
 		spineAnimation.AnimationName = "";
 		PlayNextAnimation();
+		spineAnimation.AnimationState.Complete -= OnAnimationComplete;
 		spineAnimation.AnimationState.Complete += OnAnimationComplete;
 	}
 
@@ -578,6 +597,7 @@ public class SpineCreateControl30 : SpineControlBase
 		else
 		{
 			spineAnimation.AnimationState.Complete -= OnAnimationComplete;
+			playingAllAnims = false;
 		}
 	}
 
@@ -689,6 +709,7 @@ public class SpineCreateControl34 : SpineControlBase
 
 	public override void ResetAnim()
 	{
+		var slots = spineAnimation.skeleton.Slots;
 		atlasAsset = Spine34.Unity.AtlasAsset.CreateRuntimeInstance(atlasText, textures2, tmpShader, true);
 
 		runtimeSDA = Spine34.Unity.SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
@@ -697,6 +718,11 @@ public class SpineCreateControl34 : SpineControlBase
 		runtimeSDA.GetSkeletonData(false);
 		spineAnimation.skeletonDataAsset = runtimeSDA;
 		spineAnimation.Initialize(true);
+		// The rebuilt skeleton takes back the chosen skin and the slot alphas, and the new state a
+		// running play-all.
+		SelectSkin(selectedSkin);
+		foreach (var slot in slots) SetSlots(slot.Data.Name, slot.A);
+		if (playingAllAnims) spineAnimation.AnimationState.Complete += OnAnimationComplete;
 	}
 
 	/// <summary>
@@ -817,8 +843,10 @@ public class SpineCreateControl34 : SpineControlBase
 	public override void PlayAllAnims()
 	{
 		curAnimIndex = 0;
+		playingAllAnims = true;
 		spineAnimation.AnimationName = "";
 		PlayNextAnimation();
+		spineAnimation.AnimationState.Complete -= OnAnimationComplete;
 		spineAnimation.AnimationState.Complete += OnAnimationComplete;
 	}
 
@@ -839,6 +867,7 @@ public class SpineCreateControl34 : SpineControlBase
 		else
 		{
 			spineAnimation.AnimationState.Complete -= OnAnimationComplete;
+			playingAllAnims = false;
 		}
 	}
 

@@ -157,12 +157,12 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         if (!skeletonJson)
         {
             version += " failed!";
-            yield return null;
+            yield break;
         }
 
         if (string.IsNullOrEmpty(atlas))
         {
-            yield return null;
+            yield break;
         }
 
         TextAsset atlasText = new TextAsset(atlas);
@@ -177,7 +177,7 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
 
         if (pngs == null)
         {
-            yield return null;
+            yield break;
         }
 
         textures2 = new Texture2D[pages.Count];
@@ -195,6 +195,8 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         if (curControl != null)
             curControl.GetSpineAnimTransform().gameObject.SetActive(true);
 
+        // A load that no runtime took, or that failed, ends here with the message in version.
+        if (curControl == null) yield break;
         // Waits one frame at a time until the runtime reports its loading flag as set.
         while (!curControl.loading)
             yield return null;
@@ -234,10 +236,11 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
 
     private void SwitchSpineCtrl(byte[] bytes_Skel, TextAsset atlasText, TextAsset skeletonJson)
     {
+        curControl = null;
         try
         {
-            // Any exception from a runtime is logged and marks version with " failed!" instead of
-            // ending the load.
+            // Any exception from a runtime is logged and marks version with " failed!"; curControl
+            // then stays null.
             Switch(bytes_Skel, atlasText, skeletonJson);
         }
         catch (Exception e)
@@ -251,8 +254,8 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         void Switch(byte[] bytes_Skel, TextAsset atlasText, TextAsset skeletonJson)
         {
             // Picks the runtime by version prefix; 3.3 and 3.4 share one. Each runtime is created
-            // on first use and reused by later loads. With no matching prefix, curControl keeps
-            // its previous value.
+            // on first use and reused by later loads. With no matching prefix, curControl stays
+            // null.
             if (version.StartsWith("2.1"))
             {
                 if (SpineCreateControl21 == null)
@@ -607,7 +610,8 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
     public static Texture2D BytesToTexture2D(byte[] bytes, int w = 1920, int h = 1080)
     {
         Texture2D texture = new Texture2D(w, h);
-        texture.LoadImage(bytes);
+        // A page missing on disk has no bytes and keeps a blank texture.
+        if (bytes != null) texture.LoadImage(bytes);
         return texture;
     }
 

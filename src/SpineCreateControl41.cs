@@ -116,12 +116,12 @@ public class SpineCreateControl41 : SpineControlBase
     }
 
     /// <summary>
-    /// 更新材质、贴图（方法不是很完美，槽切换后会还原成创建时的东西）
+    /// 更新材质、贴图
     /// </summary>
     public override void ResetAnim()
     {
-        // Rebuilds atlas and data so the new shader applies; reinitializing drops skin and slot
-        // changes.
+        var slots = spineAnimation.skeleton.Slots;
+        // Rebuilds atlas and data so the new shader applies.
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true,null);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new AtlasAssetBase[] { atlasAsset };
@@ -130,6 +130,11 @@ public class SpineCreateControl41 : SpineControlBase
 
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
+        // The rebuilt skeleton takes back the chosen skin and the slot alphas, and the new state a
+        // running play-all.
+        SelectSkin(selectedSkin);
+        foreach (var slot in slots) SetSlots(slot.Data.Name, slot.A);
+        if (playingAllAnims) spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 
     public override void FixAnimSpeed(float radio)
@@ -252,12 +257,14 @@ public class SpineCreateControl41 : SpineControlBase
     public override void PlayAllAnims()
     {
         curAnimIndex = 0;
+        playingAllAnims = true;
 
         // 清空当前动画并重置为 empty 状态
         spineAnimation.AnimationName = "";
         // The first animation starts before subscribing, so its start does not trigger Complete.
         PlayNextAnimation();
         // 订阅动画播放完的事件
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
     private void PlayNextAnimation()
@@ -284,6 +291,7 @@ public class SpineCreateControl41 : SpineControlBase
         {
             // 取消订阅事件，避免内存泄漏
             spineAnimation.AnimationState.Complete -= OnAnimationComplete;
+            playingAllAnims = false;
         }
     }
     private void OnAnimationComplete(TrackEntry trackEntry)

@@ -97,6 +97,7 @@ public class SpineCreateControl42 : SpineControlBase
     }
     public override void ResetAnim()
     {
+        var slots = spineAnimation.skeleton.Slots;
         atlasAsset = Spine42.Unity.SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = Spine42.Unity.SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new AtlasAssetBase[1] { atlasAsset };
@@ -104,6 +105,11 @@ public class SpineCreateControl42 : SpineControlBase
         runtimeSDA.GetSkeletonData(false);
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
+        // The rebuilt skeleton takes back the chosen skin and the slot alphas, and the new state a
+        // running play-all.
+        SelectSkin(selectedSkin);
+        foreach (var slot in slots) SetSlots(slot.Data.Name, slot.A);
+        if (playingAllAnims) spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 
     public override void FixAnimSpeed(float radio)
@@ -285,9 +291,11 @@ public class SpineCreateControl42 : SpineControlBase
     public override void PlayAllAnims()
     {
         curAnimIndex = 0;
+        playingAllAnims = true;
         spineAnimation.AnimationName = "";
         PlayNextAnimation();
         // Each Complete advances one animation. The handler is removed once the list runs out.
+        spineAnimation.AnimationState.Complete -= OnAnimationComplete;
         spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
 
@@ -313,6 +321,7 @@ public class SpineCreateControl42 : SpineControlBase
         else
         {
             spineAnimation.AnimationState.Complete -= OnAnimationComplete;
+            playingAllAnims = false;
         }
     }
 

@@ -70,8 +70,11 @@ public class BrowserTests
         Assert.Equal(node.textIcon, node.icon2.sprite);
         scene.Run("hover other");
         var other = Node(scene, "other");
-        Assert.Equal(other.missIcon, other.togImg.sprite);
+        Assert.False(other.togImg.gameObject.activeSelf);
         Assert.False(other.icon2.gameObject.activeSelf);
+        // A motion the model json names but the folder lacks.
+        scene.Run("hover gone.motion3");
+        Assert.Equal(other.missIcon, Node(scene, "gone.motion3").togImg.sprite);
         scene.Run("click idle.motion3");
         Assert.Equal("Hello there", scene.motionText.text);
         Assert.Equal(2205, scene.spine.asVoice.clip.samples);
@@ -147,13 +150,14 @@ public class BrowserTests
     public void PlaysEveryModelsAnimationsInTurn()
     {
         var scene = Data.Open(Data.Path("spine"));
+        scene.Run("call FileCtrl OnLoopAllCharacters");
+        Player.Frames(40);
+        // Started again, the loop begins anew and the earlier one stops: each model loads once.
         var versions = new List<string>();
+        scene.spine.onSkelAnimLoaded += () => versions.Add(scene.spine.version);
         scene.Run("call FileCtrl OnLoopAllCharacters");
         for (int i = 0; i < 1000 && !(scene.spine.version == "4.2.20" && scene.spine.IsAllAnimsFinished()); i++)
-        {
-            if (!versions.Contains(scene.spine.version)) versions.Add(scene.spine.version);
             Player.Frame();
-        }
         Assert.Equal(new[] { "2.1.27", "3.0.10", "3.4.02", "3.5.51", "3.6.53", "3.7.94", "3.8.99", "4.0.64", "4.1.24", "4.2.20" }, versions);
         Assert.True(scene.spine.IsAllAnimsFinished());
     }

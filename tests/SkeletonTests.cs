@@ -46,6 +46,8 @@ public class SkeletonTests
         Assert.Equal("4.0.64", spine.GetVersion(null, File.ReadAllBytes(Data.Path("binary/hero40.skel.bytes"))));
         int loaded = 0;
         spine.onSkelAnimLoaded += () => loaded++;
+        var errors = new List<string>();
+        Debug.logged += errors.Add;
         spine.LoadSpine("", null, null);
         Assert.StartsWith("When loading spine", spine.version);
         spine.LoadSpine(Data.Path("binary/lonely.json"), null, null);
@@ -57,6 +59,30 @@ public class SkeletonTests
         spine.LoadSpine(Data.Path("binary/broken.skel"), null, null);
         Assert.Equal(" failed!", spine.version);
         Assert.Null(spine.curControl);
+        Debug.logged -= errors.Add;
+        Assert.DoesNotContain(errors, e => e.Contains("xception"));
+        // A failed load leaves no skeleton shown, not the one before it.
+        spine.LoadSpine(Data.Path("spine/v38/hero38.json"), null, null);
+        Player.Frames(2);
+        var before = spine.curControl.GetSpineAnimTransform().gameObject;
+        spine.LoadSpine(Data.Path("binary/hero37.skel"), null, null);
+        Player.Frames(2);
+        Assert.Null(spine.curControl);
+        Assert.False(before.activeSelf);
+        // A 2.1 skeleton without animations fails like the other runtimes.
+        string folder = Data.Copy("spine/v21"), json = Path.Combine(folder, "hero21.json");
+        string text = File.ReadAllText(json);
+        File.WriteAllText(json, text.Substring(0, text.IndexOf(",\"animations\"")) + "}");
+        spine.LoadSpine(json, null, null);
+        Assert.Equal("2.1.27 failed!", spine.version);
+        Assert.Null(spine.curControl);
+        // A page image missing on disk leaves a blank texture.
+        folder = Data.Copy("spine/v38");
+        File.Delete(Path.Combine(folder, "hero38_2.png"));
+        spine.LoadSpine(Path.Combine(folder, "hero38.json"), null, null);
+        Player.Frames(2);
+        Assert.Equal(1f, spine.process);
+        Assert.Equal(1920, spine.textures2[1].width);
     }
 
     [Fact]
@@ -109,13 +135,24 @@ public class SkeletonTests
     }
 
     [Theory]
+    [InlineData("21")]
+    [InlineData("30")]
+    [InlineData("34")]
     [InlineData("35")]
     [InlineData("42")]
     public void ListsAndSelectsShaders(string runtime)
     {
         var scene = Data.Load(runtime);
         Assert.Equal(new[] { "Spine/Skeleton", "Spine/Skeleton Tint", "Spine/Skeleton Fill" }, scene.spine.GetShaderNames());
+        scene.Click("red");
+        scene.Run("slide head 0.25");
+        scene.spine.PlayAllAnims();
         scene.Click("Spine/Skeleton Fill");
+        // The chosen skin, the slot alpha and the running play-all outlast the rebuild.
+        Assert.Equal("red", (string)Data.Anim(scene).skeleton.Skin.Name);
+        Assert.Equal(0.25f, (float)Data.Anim(scene).skeleton.FindSlot("head").A);
+        Player.Frames(60);
+        Assert.True(scene.spine.IsAllAnimsFinished());
         Assert.Equal("Spine/Skeleton Fill", scene.spine.material.shader.name);
         var renderer = scene.spine.curControl.GetSpineAnimTransform().GetComponent<MeshRenderer>();
         Assert.All(renderer.materials, m => Assert.Equal("Spine/Skeleton Fill", m.shader.name));
@@ -154,10 +191,14 @@ public class SkeletonTests
 
     [Theory]
     [InlineData("21")]
+    [InlineData("35")]
     [InlineData("36")]
+    [InlineData("37")]
     public void PlaysAllAnimationsAndKnowsWhenDone(string runtime)
     {
         var scene = Data.Load(runtime);
+        // Started twice, the sequence still plays each animation once.
+        scene.spine.PlayAllAnims();
         scene.spine.PlayAllAnims();
         var played = new List<string>();
         for (int i = 0; i < 120 && !scene.spine.IsAllAnimsFinished(); i++)

@@ -162,9 +162,11 @@ namespace UnityEngine
         private static readonly byte[] pngSignature = { 0x89, 0x50, 0x4E, 0x47, 0x0D, 0x0A, 0x1A, 0x0A };
 
         // Takes width and height from a PNG's IHDR chunk (big-endian at bytes 16..23); pixels are not decoded.
+        // Null data throws, as in Unity.
         public bool LoadImage(byte[] data)
         {
-            if (data == null || data.Length < 24) return false;
+            if (data == null) throw new ArgumentNullException(nameof(data));
+            if (data.Length < 24) return false;
             for (int i = 0; i < pngSignature.Length; i++)
             {
                 if (data[i] != pngSignature[i]) return false;
