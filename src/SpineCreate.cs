@@ -70,11 +70,11 @@ public class SpineCreateControl35 : SpineControlBase
         {
             skins2.Add(sk.Name);
         }
-        // anims2[0] and skins2[0] assume the data has at least one animation and one skin. A
-        // previous choice is kept only if the new data still contains that name.
+        // skins2[0] assumes the data has at least one skin. A previous choice is kept only if the
+        // new data still contains that name.
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
         {
-            SelectAnim(anims2[0]);
+            if (anims2.Count > 0) SelectAnim(anims2[0]);
         }
         else
         {
@@ -131,7 +131,7 @@ public class SpineCreateControl35 : SpineControlBase
         atlasAsset = Spine35.Unity.AtlasAsset.CreateRuntimeInstance(atlasText, textures2, tmpShader, true);
         runtimeSDA = Spine35.Unity.SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new Spine35.Unity.AtlasAsset[] { atlasAsset };
-        runtimeSDA.name = 2.ToString() + "_SkeletonData";
+        runtimeSDA.name = skeletonJson.name + "_SkeletonData";
         runtimeSDA.GetSkeletonData(false);
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
@@ -309,6 +309,7 @@ public class SpineCreateControl35 : SpineControlBase
             // 所有动画播放完毕，停止播放并解除事件监听
             spineAnimation.AnimationState.Complete -= OnAnimationComplete;
             playingAllAnims = false;
+            spineAnimation.loop = loopSingleAnim;
         }
     }
 
@@ -355,6 +356,7 @@ public class SpineCreateControl36 : SpineControlBase
     public Material runtimeMaterial;
     public Texture2D runtimeAtlas;
     private Spine36.Skin characterSkin;
+    private List<string> combinedSkins;
 
 
     public override void LoadSpine()
@@ -393,7 +395,7 @@ public class SpineCreateControl36 : SpineControlBase
         }
         if (string.IsNullOrEmpty(selectedAnim)|| !anims2.Contains(selectedAnim))
         {
-            SelectAnim(anims2[0]);
+            if (anims2.Count > 0) SelectAnim(anims2[0]);
         }
         else
         {
@@ -436,16 +438,17 @@ public class SpineCreateControl36 : SpineControlBase
     public override void ResetAnim()
     {
         var slots = spineAnimation.skeleton.Slots;
+        var skin = spineAnimation.skeleton.Skin;
         atlasAsset = Spine36.Unity.AtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = Spine36.Unity.SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new Spine36.Unity.AtlasAsset[] { atlasAsset };
-        runtimeSDA.name = 2.ToString() + "_SkeletonData";
+        runtimeSDA.name = skeletonJson.name + "_SkeletonData";
         runtimeSDA.GetSkeletonData(false);
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
-        // The rebuilt skeleton takes back the chosen skin and the slot alphas, and the new state a
-        // running play-all.
-        SelectSkin(selectedSkin);
+        // The rebuilt skeleton takes back the chosen skin, or the combined one made anew from the
+        // new data, and the slot alphas, and the new state a running play-all.
+        if (characterSkin != null && skin == characterSkin) CombineSkin(combinedSkins); else SelectSkin(selectedSkin);
         foreach (var slot in slots) SetSlots(slot.Data.Name, slot.A);
         if (playingAllAnims) spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
@@ -580,6 +583,7 @@ public class SpineCreateControl36 : SpineControlBase
             // 所有动画播放完毕，停止播放并解除事件监听
             spineAnimation.AnimationState.Complete -= OnAnimationComplete;
             playingAllAnims = false;
+            spineAnimation.loop = loopSingleAnim;
         }
     }
 
@@ -599,6 +603,7 @@ public class SpineCreateControl36 : SpineControlBase
         Spine36.Skeleton skeleton = spineAnimation.Skeleton;
         Spine36.SkeletonData data = skeleton.Data;
         characterSkin = new Spine36.Skin("CombinedSkin");
+        combinedSkins = SkinNames;
         foreach (var skinName in SkinNames)
         {
             if (skinName != "<empty>")
@@ -637,6 +642,7 @@ public class SpineCreateControl37 : SpineControlBase
     public Material runtimeMaterial;
     public Texture2D runtimeAtlas;
     private Spine37.Skin characterSkin;
+    private List<string> combinedSkins;
     public Shader tmpShader = Shader.Find("Spine37/Skeleton");
 
     public override void LoadSpine()
@@ -674,8 +680,8 @@ public class SpineCreateControl37 : SpineControlBase
         }
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
         {
-            // The fallback needs at least one animation and one skin in the loaded data.
-            SelectAnim(anims2[0]);
+            // The skin fallback below needs at least one skin in the loaded data.
+            if (anims2.Count > 0) SelectAnim(anims2[0]);
         }
         else
         {
@@ -719,18 +725,19 @@ public class SpineCreateControl37 : SpineControlBase
     public override void ResetAnim()
     {
         var slots = spineAnimation.skeleton.Slots;
+        var skin = spineAnimation.skeleton.Skin;
         atlasAsset = Spine37.Unity.SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = Spine37.Unity.SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         // This runtime declares atlasAssets as AtlasAssetBase, so the array uses that element
         // type.
         runtimeSDA.atlasAssets = new Spine37.Unity.AtlasAssetBase[] { atlasAsset };
-        runtimeSDA.name = 2.ToString() + "_SkeletonData";
+        runtimeSDA.name = skeletonJson.name + "_SkeletonData";
         runtimeSDA.GetSkeletonData(false);
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
-        // The rebuilt skeleton takes back the chosen skin and the slot alphas, and the new state a
-        // running play-all.
-        SelectSkin(selectedSkin);
+        // The rebuilt skeleton takes back the chosen skin, or the combined one made anew from the
+        // new data, and the slot alphas, and the new state a running play-all.
+        if (characterSkin != null && skin == characterSkin) CombineSkin(combinedSkins); else SelectSkin(selectedSkin);
         foreach (var slot in slots) SetSlots(slot.Data.Name, slot.A);
         if (playingAllAnims) spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
@@ -873,6 +880,7 @@ public class SpineCreateControl37 : SpineControlBase
             // 所有动画播放完毕，停止播放并解除事件监听
             spineAnimation.AnimationState.Complete -= OnAnimationComplete;
             playingAllAnims = false;
+            spineAnimation.loop = loopSingleAnim;
         }
     }
 
@@ -891,6 +899,7 @@ public class SpineCreateControl37 : SpineControlBase
         Spine37.Skeleton skeleton = spineAnimation.Skeleton;
         Spine37.SkeletonData data = skeleton.Data;
         characterSkin = new Spine37.Skin("CombinedSkin");
+        combinedSkins = SkinNames;
         foreach (var skinName in SkinNames)
         {
             if (skinName != "<empty>")

@@ -70,8 +70,8 @@ public class SpineCreateControl21 : SpineControlBase
 		}
 		else
 		{
-			// This falls back to the first animation. It throws if the skeleton has no animations.
-			SelectAnim(anims2[0]);
+			// This falls back to the first animation, if the skeleton has one.
+			if (anims2.Count > 0) SelectAnim(anims2[0]);
 		}
 		if (!string.IsNullOrEmpty(selectedSkin) && skins2.Contains(selectedSkin))
 		{
@@ -137,7 +137,7 @@ public class SpineCreateControl21 : SpineControlBase
 		// The new atlas is assigned explicitly as the data asset's only atlas, so its materials
 		// use the current tmpShader.
 		runtimeSDA.atlasAssets = new Spine21.AtlasAsset[] { atlasAsset };
-		runtimeSDA.name = 2 + "_SkeletonData";
+		runtimeSDA.name = skeletonJson.name + "_SkeletonData";
 		runtimeSDA.GetSkeletonData(false);
 		spineAnimation.skeletonDataAsset = runtimeSDA;
 		spineAnimation.Reset();
@@ -320,6 +320,7 @@ public class SpineCreateControl21 : SpineControlBase
 			// advance curAnimIndex.
 			spineAnimation.state.Complete -= OnAnimationComplete;
 			playingAllAnims = false;
+			spineAnimation.loop = loopSingleAnim;
 		}
 	}
 	/// <summary>
@@ -396,7 +397,7 @@ public class SpineCreateControl30 : SpineControlBase
 		}
 		else
 		{
-			SelectAnim(anims2[0]);
+			if (anims2.Count > 0) SelectAnim(anims2[0]);
 		}
 		if (!string.IsNullOrEmpty(selectedSkin) && skins2.Contains(selectedSkin))
 		{
@@ -444,7 +445,7 @@ public class SpineCreateControl30 : SpineControlBase
 
 		runtimeSDA = Spine30.Unity.SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
 		runtimeSDA.atlasAssets = new Spine30.Unity.AtlasAsset[] { atlasAsset };
-		runtimeSDA.name = 2 + "_SkeletonData";
+		runtimeSDA.name = skeletonJson.name + "_SkeletonData";
 		runtimeSDA.GetSkeletonData(false);
 		spineAnimation.skeletonDataAsset = runtimeSDA;
 		spineAnimation.Initialize(true);
@@ -598,6 +599,7 @@ public class SpineCreateControl30 : SpineControlBase
 		{
 			spineAnimation.AnimationState.Complete -= OnAnimationComplete;
 			playingAllAnims = false;
+			spineAnimation.loop = loopSingleAnim;
 		}
 	}
 
@@ -670,7 +672,7 @@ public class SpineCreateControl34 : SpineControlBase
 		}
 		else
 		{
-			SelectAnim(anims2[0]);
+			if (anims2.Count > 0) SelectAnim(anims2[0]);
 		}
 		if (!string.IsNullOrEmpty(selectedSkin) && skins2.Contains(selectedSkin))
 		{
@@ -714,7 +716,7 @@ public class SpineCreateControl34 : SpineControlBase
 
 		runtimeSDA = Spine34.Unity.SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
 		runtimeSDA.atlasAssets = new Spine34.Unity.AtlasAsset[] { atlasAsset };
-		runtimeSDA.name = 2 + "_SkeletonData";
+		runtimeSDA.name = skeletonJson.name + "_SkeletonData";
 		runtimeSDA.GetSkeletonData(false);
 		spineAnimation.skeletonDataAsset = runtimeSDA;
 		spineAnimation.Initialize(true);
@@ -868,6 +870,7 @@ public class SpineCreateControl34 : SpineControlBase
 		{
 			spineAnimation.AnimationState.Complete -= OnAnimationComplete;
 			playingAllAnims = false;
+			spineAnimation.loop = loopSingleAnim;
 		}
 	}
 

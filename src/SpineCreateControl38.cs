@@ -20,6 +20,7 @@ public class SpineCreateControl38 : SpineControlBase
     public Texture2D runtimeAtlas;
 
     Spine.Skin characterSkin;
+    List<string> combinedSkins;
 
     public override void LoadSpine()
     {
@@ -50,8 +51,8 @@ public class SpineCreateControl38 : SpineControlBase
         var stateData = spineAnimation.AnimationState;
         var skeleton = spineAnimation.Skeleton;
 
-        // The animation and skin name lists come from the loaded data; anims2[0] and skins2[0]
-        // below throw if the skeleton has no animations or no skins.
+        // The animation and skin name lists come from the loaded data; skins2[0] below throws if
+        // the skeleton has no skins.
         anims = spineAnimation.skeletonDataAsset.GetSkeletonData(true).Animations;
         skins = spineAnimation.skeleton.Data.Skins;
 
@@ -70,7 +71,7 @@ public class SpineCreateControl38 : SpineControlBase
         // skeleton.
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
         {
-            SelectAnim(anims2[0]);
+            if (anims2.Count > 0) SelectAnim(anims2[0]);
         }
         else
         {
@@ -124,19 +125,20 @@ public class SpineCreateControl38 : SpineControlBase
     public override void ResetAnim()
     {
         var slots = spineAnimation.skeleton.Slots;
+        var skin = spineAnimation.skeleton.Skin;
         // Rebuilds the atlas and data so the new material shader applies; the skeleton is
         // reinitialized.
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new AtlasAssetBase[] { atlasAsset };
-        runtimeSDA.name = 2.ToString() + "_SkeletonData";
+        runtimeSDA.name = skeletonJson.name + "_SkeletonData";
         runtimeSDA.GetSkeletonData(false);
 
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
-        // The rebuilt skeleton takes back the chosen skin and the slot alphas, and the new state a
-        // running play-all.
-        SelectSkin(selectedSkin);
+        // The rebuilt skeleton takes back the chosen skin, or the combined one made anew from the
+        // new data, and the slot alphas, and the new state a running play-all.
+        if (characterSkin != null && skin == characterSkin) CombineSkin(combinedSkins); else SelectSkin(selectedSkin);
         foreach (var slot in slots) SetSlots(slot.Data.Name, slot.A);
         if (playingAllAnims) spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
@@ -300,6 +302,7 @@ public class SpineCreateControl38 : SpineControlBase
             // 取消订阅事件，避免内存泄漏
             spineAnimation.AnimationState.Complete -= OnAnimationComplete;
             playingAllAnims = false;
+            spineAnimation.loop = loopSingleAnim;
         }
     }
     /// <summary>
@@ -322,6 +325,7 @@ public class SpineCreateControl38 : SpineControlBase
         var skeletonData = skeleton.Data;
         //创建一个新的skin用于合并成一个skin
         characterSkin = new Spine.Skin("CombinedSkin");
+        combinedSkins = SkinNames;
         //具体合并什么样的skin可以通过界面选出图层
         foreach (var item in SkinNames)
         {

@@ -20,6 +20,7 @@ public class SpineCreateControl40 : SpineControlBase
     public Texture2D runtimeAtlas;
 
     Spine40.Skin characterSkin;
+    List<string> combinedSkins;
 
     public override void LoadSpine()
     {
@@ -49,7 +50,7 @@ public class SpineCreateControl40 : SpineControlBase
         var stateData = spineAnimation.AnimationState;
         var skeleton = spineAnimation.Skeleton;
         spineAnimation.loop = loopSingleAnim;
-        // anims2[0] and skins2[0] below throw if the skeleton has no animations or no skins.
+        // skins2[0] below throws if the skeleton has no skins.
         anims = spineAnimation.skeletonDataAsset.GetSkeletonData(true).Animations;
         skins = spineAnimation.skeleton.Data.Skins;
 
@@ -66,7 +67,7 @@ public class SpineCreateControl40 : SpineControlBase
         }
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
         {
-            SelectAnim(anims2[0]);
+            if (anims2.Count > 0) SelectAnim(anims2[0]);
         }
         else
         {
@@ -119,18 +120,19 @@ public class SpineCreateControl40 : SpineControlBase
     public override void ResetAnim()
     {
         var slots = spineAnimation.skeleton.Slots;
+        var skin = spineAnimation.skeleton.Skin;
         // Rebuilds atlas and data so the new material shader applies.
         atlasAsset = SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new AtlasAssetBase[] { atlasAsset };
-        runtimeSDA.name = 2.ToString() + "_SkeletonData";
+        runtimeSDA.name = skeletonJson.name + "_SkeletonData";
         runtimeSDA.GetSkeletonData(false);
 
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
-        // The rebuilt skeleton takes back the chosen skin and the slot alphas, and the new state a
-        // running play-all.
-        SelectSkin(selectedSkin);
+        // The rebuilt skeleton takes back the chosen skin, or the combined one made anew from the
+        // new data, and the slot alphas, and the new state a running play-all.
+        if (characterSkin != null && skin == characterSkin) CombineSkin(combinedSkins); else SelectSkin(selectedSkin);
         foreach (var slot in slots) SetSlots(slot.Data.Name, slot.A);
         if (playingAllAnims) spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
@@ -289,6 +291,7 @@ public class SpineCreateControl40 : SpineControlBase
             // 取消订阅事件，避免内存泄漏
             spineAnimation.AnimationState.Complete -= OnAnimationComplete;
             playingAllAnims = false;
+            spineAnimation.loop = loopSingleAnim;
         }
     }
     private void OnAnimationComplete(TrackEntry trackEntry)
@@ -305,6 +308,7 @@ public class SpineCreateControl40 : SpineControlBase
 
         //创建一个新的skin用于合并成一个skin
         characterSkin = new Skin("CombinedSkin");
+        combinedSkins = SkinNames;
         //具体合并什么样的skin可以通过界面选出图层
         foreach (var item in SkinNames)
         {

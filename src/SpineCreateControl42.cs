@@ -49,8 +49,8 @@ public class SpineCreateControl42 : SpineControlBase
         }
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
         {
-            // A rig with no animations makes anims2[0] throw; the same holds for skins below.
-            SelectAnim(anims2[0]);
+            // A rig with no skins makes skins2[0] below throw.
+            if (anims2.Count > 0) SelectAnim(anims2[0]);
         }
         else
         {
@@ -98,16 +98,17 @@ public class SpineCreateControl42 : SpineControlBase
     public override void ResetAnim()
     {
         var slots = spineAnimation.skeleton.Slots;
+        var skin = spineAnimation.skeleton.Skin;
         atlasAsset = Spine42.Unity.SpineAtlasAsset.CreateRuntimeInstance(atlasText, textures2, material, true);
         runtimeSDA = Spine42.Unity.SkeletonDataAsset.CreateRuntimeInstance(skeletonJson, atlasAsset, true, 0.01f);
         runtimeSDA.atlasAssets = new AtlasAssetBase[1] { atlasAsset };
-        runtimeSDA.name = 2.ToString() + "_SkeletonData";
+        runtimeSDA.name = skeletonJson.name + "_SkeletonData";
         runtimeSDA.GetSkeletonData(false);
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
-        // The rebuilt skeleton takes back the chosen skin and the slot alphas, and the new state a
-        // running play-all.
-        SelectSkin(selectedSkin);
+        // The rebuilt skeleton takes back the chosen skin, or the combined one made anew from the
+        // new data, and the slot alphas, and the new state a running play-all.
+        if (characterSkin != null && skin == characterSkin) CombineSkin(combinedSkins); else SelectSkin(selectedSkin);
         foreach (var slot in slots) SetSlots(slot.Data.Name, slot.A);
         if (playingAllAnims) spineAnimation.AnimationState.Complete += OnAnimationComplete;
     }
@@ -137,9 +138,9 @@ public class SpineCreateControl42 : SpineControlBase
         //v4.2 
         var repackedSkin = Spine42.Unity.AttachmentTools.AtlasUtilities.GetRepackedSkin(s, "Repacked skin", spineAnimation.SkeletonDataAsset.atlasAssets[0].PrimaryMaterial, out runtimeMaterial, out runtimeAtlas, 1024, 2, TextureFormat.RGBA32, false, true, false);
 
-        // The old skin is emptied only after GetRepackedSkin has read its attachments; the
-        // repacked skin replaces it on the next line.
-        s.Clear();
+        // The old skin is emptied only after GetRepackedSkin has read its attachments, and only
+        // when it is not one of the skeleton data's own skins, which stay selectable.
+        if (!spineAnimation.Skeleton.Data.Skins.Contains(s)) s.Clear();
 
         spineAnimation.Skeleton.Skin = repackedSkin;
         spineAnimation.Skeleton.SetSlotsToSetupPose();
@@ -188,6 +189,7 @@ public class SpineCreateControl42 : SpineControlBase
 
 
     private Skin characterSkin = null;
+    private List<string> combinedSkins;
 
     public override void CombineSkin(List<string> SkinNames)
     {
@@ -195,6 +197,8 @@ public class SpineCreateControl42 : SpineControlBase
         Spine42.SkeletonData SkeletonData = Skeleton.Data;
 
         characterSkin = new Skin("CombinedSkin");
+
+        combinedSkins = SkinNames;
         foreach (var SkinName in SkinNames)
         {
             // "<empty>" entries are skipped. Any other name must exist, since FindSkin gives null
@@ -322,6 +326,7 @@ public class SpineCreateControl42 : SpineControlBase
         {
             spineAnimation.AnimationState.Complete -= OnAnimationComplete;
             playingAllAnims = false;
+            spineAnimation.loop = loopSingleAnim;
         }
     }
 

@@ -36,6 +36,14 @@ public class SkeletonTests
         Assert.Equal(0f, bounds.center.y, 3);
         scene.Find("walk");
         scene.Find("Spine/Skeleton Tint");
+        // A skeleton without animations, a still pose, loads with an empty list.
+        string json = Path.Combine(Data.Copy("spine/v" + runtime), "hero" + runtime + ".json");
+        string text = File.ReadAllText(json);
+        File.WriteAllText(json, text.Substring(0, text.IndexOf(",\"animations\"")) + "}");
+        spine.LoadSpine(json, null, null);
+        Player.Frames(2);
+        Assert.NotNull(spine.curControl);
+        Assert.Empty(spine.anims2);
     }
 
     [Fact]
@@ -69,10 +77,9 @@ public class SkeletonTests
         Player.Frames(2);
         Assert.Null(spine.curControl);
         Assert.False(before.activeSelf);
-        // A 2.1 skeleton without animations fails like the other runtimes.
+        // A 2.1 skeleton whose skin names a missing slot fails like the other runtimes.
         string folder = Data.Copy("spine/v21"), json = Path.Combine(folder, "hero21.json");
-        string text = File.ReadAllText(json);
-        File.WriteAllText(json, text.Substring(0, text.IndexOf(",\"animations\"")) + "}");
+        File.WriteAllText(json, File.ReadAllText(json).Replace("\"blue\":{\"head\"", "\"blue\":{\"hat\""));
         spine.LoadSpine(json, null, null);
         Assert.Equal("2.1.27 failed!", spine.version);
         Assert.Null(spine.curControl);
@@ -194,6 +201,10 @@ public class SkeletonTests
     [InlineData("35")]
     [InlineData("36")]
     [InlineData("37")]
+    [InlineData("38")]
+    [InlineData("40")]
+    [InlineData("41")]
+    [InlineData("42")]
     public void PlaysAllAnimationsAndKnowsWhenDone(string runtime)
     {
         var scene = Data.Load(runtime);
@@ -221,6 +232,10 @@ public class SkeletonTests
         scene.spine.curControl.CombineSkin(new List<string> { "red", "<empty>", "blue" });
         var skin = Data.Anim(scene).skeleton.Skin;
         Assert.Equal("CombinedSkin", (string)skin.Name);
+        // A shader change combines the skins anew from the rebuilt data.
+        scene.Click("Spine/Skeleton Fill");
+        Assert.Equal("CombinedSkin", (string)Data.Anim(scene).skeleton.Skin.Name);
+        Assert.NotSame(skin, Data.Anim(scene).skeleton.Skin);
     }
 
     [Fact]
@@ -257,6 +272,9 @@ public class SkeletonTests
         Player.Frame();
         Assert.True(first == null);
         Assert.False(control.runtimeMaterial == null);
+        // The data's own skin was not emptied and still shows its attachments.
+        scene.Click("default");
+        Assert.Equal("body", control.spineAnimation.Skeleton.FindSlot("body").AttachmentName);
     }
 
     [Fact]

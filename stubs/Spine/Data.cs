@@ -50,6 +50,11 @@ namespace Spine42
             set { Items[index] = value; }
         }
 
+        public bool Contains(T item)
+        {
+            return Array.IndexOf(Items, item, 0, Count) >= 0;
+        }
+
         public IEnumerator<T> GetEnumerator()
         {
             for (int i = 0; i < Count; i++)
