@@ -197,7 +197,6 @@ public class SpineCreateControl42 : SpineControlBase
         Spine42.SkeletonData SkeletonData = Skeleton.Data;
 
         characterSkin = new Skin("CombinedSkin");
-
         combinedSkins = SkinNames;
         foreach (var SkinName in SkinNames)
         {
