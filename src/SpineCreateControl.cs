@@ -514,6 +514,12 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
     {
         byte[] bytes;
         AudioClip acVoice;
+        // A clip already made for this path is given back without reading the file again.
+        if (audioClipDict.ContainsKey(soundPath))
+        {
+            return audioClipDict[soundPath];
+        }
+
         var root = Path.GetPathRoot(soundPath);
         // Rooted paths are read from disk. Other paths are looked up in FileByteDict.
         if (!string.IsNullOrEmpty(root))
@@ -525,11 +531,6 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         else bytes = GetFileBytes(soundPath);
 
         acVoice = FileManager.LoadASoundFromByte(bytes);
-
-        if (audioClipDict.ContainsKey(soundPath))
-        {
-            return audioClipDict[soundPath];
-        }
 
         audioClipDict.Add(soundPath, acVoice);
 

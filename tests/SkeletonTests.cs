@@ -67,6 +67,9 @@ public class SkeletonTests
         spine.LoadSpine(Data.Path("binary/broken.skel"), null, null);
         Assert.Equal(" failed!", spine.version);
         Assert.Null(spine.curControl);
+        // An unreadable skeleton ends the load before any page texture is made.
+        Player.Frames(2);
+        Assert.Null(spine.textures2);
         Debug.logged -= errors.Add;
         Assert.DoesNotContain(errors, e => e.Contains("xception"));
         // A failed load leaves no skeleton shown, not the one before it.
