@@ -84,8 +84,6 @@ public class FileCtrl : MonoBehaviour
     public Toggle isShowModelTree;
     public void ShownFiletree(Toggle t)
     {
-        bool a = t.isOn;
-
         if (t.isOn)
         {
             modelTree.gameObject.SetActive(true);
@@ -96,7 +94,7 @@ public class FileCtrl : MonoBehaviour
         }
         try
         {
-            if (a)
+            if (t.isOn)
             {
                 PopulateScanedFile(modelTree);
             }

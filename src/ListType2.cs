@@ -22,7 +22,7 @@ public class ListType2 : MonoBehaviour
     private IEnumerator ShownList(GameObject prefab, List<string> fileNames, GameObject curSelectedObj, Action<string> callback)
     {
         // The prefab's parent must have a child named "Content"; new items go there.
-        Transform parent = prefab.transform.parent.transform.Find("Content");
+        Transform parent = prefab.transform.parent.Find("Content");
         RemoveAllChildren(parent.gameObject);
         // Destroy only takes effect at end of frame, so wait until the old items are gone before
         // adding new ones.
@@ -65,7 +65,7 @@ public class ListType2 : MonoBehaviour
     }
     private IEnumerator ShownSliderList(GameObject prefab, List<string> fileNames, GameObject curSelectedObj, Action<string, float> callback)
     {
-        Transform parent = prefab.transform.parent.transform.Find("Content");
+        Transform parent = prefab.transform.parent.Find("Content");
         RemoveAllChildren(parent.gameObject);
         yield return new WaitForEndOfFrame();
         if (fileNames.Count > 0)
@@ -90,7 +90,7 @@ public class ListType2 : MonoBehaviour
     }
     public void SetSliderListItem(int k, float v)
     {
-        Transform parent = sliderPrefab.transform.parent.transform.Find("Content");
+        Transform parent = sliderPrefab.transform.parent.Find("Content");
         // k must be a valid child index of Content; GetChild throws otherwise.
         Transform slotTrans = parent.GetChild(k);
         if (slotTrans != null)

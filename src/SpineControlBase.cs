@@ -38,7 +38,6 @@ public class SpineControlBase
     /// </summary>
     public bool playingAllAnims;
 
-    private string s_______________________________;
     public void LoadSpine(TextAsset atlasText, Texture2D[] textures, TextAsset skeletonJson, byte[] bytes_Skel, Material material, Shader[] shaders, Transform transform)
     {
         this.atlasText = atlasText;

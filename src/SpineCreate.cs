@@ -49,15 +49,13 @@ public class SpineCreateControl35 : SpineControlBase
         }
         spineAnimation.transform.localPosition = parentTF.position;
         spineAnimation.transform.SetParent(parentTF);
-        spineAnimation.transform.gameObject.name = runtimeSDA.name.ToString();
+        spineAnimation.transform.gameObject.name = runtimeSDA.name;
         curSpineAnimTF = spineAnimation.transform;
         spineAnimation.skeletonDataAsset = runtimeSDA;
         // Initialize(true) rebuilds the skeleton and animation state from the newly assigned data
         // asset, so AnimationState and Skeleton must only be read after this call.
         spineAnimation.Initialize(true);
         spineAnimation.loop = loopSingleAnim;
-        var animationState = spineAnimation.AnimationState;
-        var skeleton = spineAnimation.Skeleton;
         anims = spineAnimation.skeletonDataAsset.GetSkeletonData(true).Animations;
         skins = spineAnimation.skeleton.Data.Skins;
         anims2 = new List<string>();
@@ -332,7 +330,6 @@ public class SpineCreateControl35 : SpineControlBase
     /// </summary>
     public override void CombineAnim(List<string> AnimNames)
     {
-        Spine35.SkeletonData skeletonDataInSpineAnimation = spineAnimation.Skeleton.Data;
         spineAnimation.AnimationState.SetEmptyAnimations(0f);
         for (int i = 0; i < AnimNames.Count && i < 8; i++)
         {
@@ -374,13 +371,11 @@ public class SpineCreateControl36 : SpineControlBase
         }
         spineAnimation.transform.localPosition = parentTF.position;
         spineAnimation.transform.SetParent(parentTF);
-        spineAnimation.transform.gameObject.name = runtimeSDA.name.ToString();
+        spineAnimation.transform.gameObject.name = runtimeSDA.name;
         curSpineAnimTF = spineAnimation.transform;
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
         spineAnimation.loop = loopSingleAnim;
-        var animationState = spineAnimation.AnimationState;
-        var skeleton = spineAnimation.Skeleton;
         anims = spineAnimation.skeletonDataAsset.GetSkeletonData(true).Animations;
         skins = spineAnimation.skeleton.Data.Skins;
         anims2 = new List<string>();
@@ -620,7 +615,6 @@ public class SpineCreateControl36 : SpineControlBase
     /// </summary>
     public override void CombineAnim(List<string> AnimNames)
     {
-        Spine36.SkeletonData skeletonDataInSpineAnimation = spineAnimation.Skeleton.Data;
         spineAnimation.AnimationState.SetEmptyAnimations(0f);
         for (int i = 0; i < AnimNames.Count && i < 8; i++)
         {
@@ -659,12 +653,10 @@ public class SpineCreateControl37 : SpineControlBase
         }
         spineAnimation.transform.localPosition = parentTF.position;
         spineAnimation.transform.SetParent(parentTF);
-        spineAnimation.transform.gameObject.name = runtimeSDA.name.ToString();
+        spineAnimation.transform.gameObject.name = runtimeSDA.name;
         curSpineAnimTF = spineAnimation.transform;
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
-        var animationState = spineAnimation.AnimationState;
-        var skeleton = spineAnimation.Skeleton;
         spineAnimation.loop = loopSingleAnim;
         anims = spineAnimation.skeletonDataAsset.GetSkeletonData(true).Animations;
         skins = spineAnimation.skeleton.Data.Skins;
@@ -914,7 +906,6 @@ public class SpineCreateControl37 : SpineControlBase
     /// </summary>
     public override void CombineAnim(List<string> AnimNames)
     {
-        Spine37.SkeletonData skeletonDataInSpineAnimation = spineAnimation.Skeleton.Data;
         spineAnimation.AnimationState.SetEmptyAnimations(0f);
         for (int i = 0; i < AnimNames.Count && i < 8; i++)
         {

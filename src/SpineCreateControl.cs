@@ -524,9 +524,8 @@ public class SpineCreateControl : MonoSingleton<SpineCreateControl>
         // Rooted paths are read from disk. Other paths are looked up in FileByteDict.
         if (!string.IsNullOrEmpty(root))
         {
-            var moc = soundPath;
-            if (!File.Exists(moc)) return null;
-            bytes = File.ReadAllBytes(moc);
+            if (!File.Exists(soundPath)) return null;
+            bytes = File.ReadAllBytes(soundPath);
         }
         else bytes = GetFileBytes(soundPath);
 

@@ -51,7 +51,7 @@ public class SpineCreateControl21 : SpineControlBase
 		// the object starts at parentTF's world position.
 		spineAnimation.transform.localPosition = parentTF.position;
 		spineAnimation.transform.SetParent(parentTF);
-		spineAnimation.transform.gameObject.name = runtimeSDA.name.ToString();
+		spineAnimation.transform.gameObject.name = runtimeSDA.name;
 		curSpineAnimTF = spineAnimation.transform;
 		spineAnimation.skeletonDataAsset = runtimeSDA;
 		// The animation name is cleared before Reset so the reset skeleton starts with no
@@ -122,10 +122,9 @@ public class SpineCreateControl21 : SpineControlBase
 
 	public override void SetSlots(string name, float alpha)
 	{
-		var cc = spineAnimation.skeleton.FindSlot(name);
 		// The spine runtime's FindSlot returns null for an unknown slot name, so name must be one
 		// of slotNames.
-		cc.A = alpha;
+		spineAnimation.skeleton.FindSlot(name).A = alpha;
 	}
 
 	public override void ResetAnim()
@@ -364,7 +363,7 @@ public class SpineCreateControl30 : SpineControlBase
 
 		spineAnimation.transform.localPosition = parentTF.position;
 		spineAnimation.transform.SetParent(parentTF);
-		spineAnimation.transform.gameObject.name = runtimeSDA.name.ToString();
+		spineAnimation.transform.gameObject.name = runtimeSDA.name;
 		curSpineAnimTF = spineAnimation.transform;
 		spineAnimation.skeletonDataAsset = runtimeSDA;
 
@@ -373,8 +372,6 @@ public class SpineCreateControl30 : SpineControlBase
 		spineAnimation.Initialize(true);
 
 		spineAnimation.loop = loopSingleAnim;
-		var anim = spineAnimation.AnimationState;
-		var s32 = spineAnimation.Skeleton;
 
 		// Names are taken from the loaded data, so anims2 and skins2 follow the order defined in
 		// the skeleton file.
@@ -430,8 +427,7 @@ public class SpineCreateControl30 : SpineControlBase
 
 	public override void SetSlots(string name, float alpha)
 	{
-		var cc = spineAnimation.skeleton.FindSlot(name);
-		cc.A = alpha;
+		spineAnimation.skeleton.FindSlot(name).A = alpha;
 	}
 
 	/// <summary>
@@ -641,7 +637,7 @@ public class SpineCreateControl34 : SpineControlBase
 
 		spineAnimation.transform.localPosition = parentTF.position;
 		spineAnimation.transform.SetParent(parentTF);
-		spineAnimation.transform.gameObject.name = runtimeSDA.name.ToString();
+		spineAnimation.transform.gameObject.name = runtimeSDA.name;
 		curSpineAnimTF = spineAnimation.transform;
 		spineAnimation.skeletonDataAsset = runtimeSDA;
 
@@ -650,8 +646,6 @@ public class SpineCreateControl34 : SpineControlBase
 		spineAnimation.Initialize(true);
 
 		spineAnimation.loop = loopSingleAnim;
-		var anim = spineAnimation.AnimationState;
-		var s32 = spineAnimation.Skeleton;
 
 		anims = spineAnimation.skeletonDataAsset.GetSkeletonData(true).Animations;
 		skins = spineAnimation.skeleton.Data.Skins;
@@ -705,8 +699,7 @@ public class SpineCreateControl34 : SpineControlBase
 
 	public override void SetSlots(string name, float alpha)
 	{
-		var cc = spineAnimation.skeleton.FindSlot(name);
-		cc.A = alpha;
+		spineAnimation.skeleton.FindSlot(name).A = alpha;
 	}
 
 	public override void ResetAnim()

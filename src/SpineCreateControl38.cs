@@ -41,15 +41,13 @@ public class SpineCreateControl38 : SpineControlBase
         // while the object still has no parent.
         spineAnimation.transform.localPosition = parentTF.position;
         spineAnimation.transform.SetParent(parentTF);
-        spineAnimation.transform.gameObject.name = runtimeSDA.name.ToString();
+        spineAnimation.transform.gameObject.name = runtimeSDA.name;
         curSpineAnimTF = spineAnimation.transform;
 
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
 
         spineAnimation.loop = loopSingleAnim;
-        var stateData = spineAnimation.AnimationState;
-        var skeleton = spineAnimation.Skeleton;
 
         // The animation and skin name lists come from the loaded data; skins2[0] below throws if
         // the skeleton has no skins.
@@ -342,9 +340,6 @@ public class SpineCreateControl38 : SpineControlBase
     }
     public override void CombineAnim(List<string> AnimNames)
     {
-        var skeleton = spineAnimation.Skeleton;
-        var skeletonData = skeleton.Data;
-
         // Clears all tracks first so layers from an earlier combination do not stay.
         spineAnimation.AnimationState.SetEmptyAnimations(0f);
         for (int i = 0; i < AnimNames.Count; i++)

@@ -41,14 +41,12 @@ public class SpineCreateControl40 : SpineControlBase
         // while the object still has no parent.
         spineAnimation.transform.localPosition = parentTF.position;
         spineAnimation.transform.SetParent(parentTF);
-        spineAnimation.transform.gameObject.name = runtimeSDA.name.ToString();
+        spineAnimation.transform.gameObject.name = runtimeSDA.name;
         curSpineAnimTF = spineAnimation.transform;
 
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
 
-        var stateData = spineAnimation.AnimationState;
-        var skeleton = spineAnimation.Skeleton;
         spineAnimation.loop = loopSingleAnim;
         // skins2[0] below throws if the skeleton has no skins.
         anims = spineAnimation.skeletonDataAsset.GetSkeletonData(true).Animations;
@@ -325,9 +323,6 @@ public class SpineCreateControl40 : SpineControlBase
     }
     public override void CombineAnim(List<string> AnimNames)
     {
-        var skeleton = spineAnimation.Skeleton;
-        var skeletonData = skeleton.Data;
-
         // Clears all tracks so earlier layers do not stay.
         spineAnimation.AnimationState.SetEmptyAnimations(0f);
         for (int i = 0; i < AnimNames.Count; i++)

@@ -42,15 +42,13 @@ public class SpineCreateControl41 : SpineControlBase
         // while the object has no parent.
         spineAnimation.transform.localPosition = parentTF.position;
         spineAnimation.transform.SetParent(parentTF);
-        spineAnimation.transform.gameObject.name = runtimeSDA.name.ToString();
+        spineAnimation.transform.gameObject.name = runtimeSDA.name;
         curSpineAnimTF = spineAnimation.transform;
 
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
 
         spineAnimation.loop = loopSingleAnim;
-        var stateData = spineAnimation.AnimationState;
-        var skeleton = spineAnimation.Skeleton;
  
         // skins2[0] below throws if the skeleton has no skins.
         anims = spineAnimation.skeletonDataAsset.GetSkeletonData(true).Animations;
@@ -327,9 +325,6 @@ public class SpineCreateControl41 : SpineControlBase
     }
     public override void CombineAnim(List<string> AnimNames)
     {
-        var skeleton = spineAnimation.Skeleton;
-        var skeletonData = skeleton.Data;
-
         // Clears all tracks so earlier layers do not stay.
         spineAnimation.AnimationState.SetEmptyAnimations(0f);
         for (int i = 0; i < AnimNames.Count; i++)

@@ -26,14 +26,12 @@ public class SpineCreateControl42 : SpineControlBase
         }
         spineAnimation.gameObject.transform.localPosition = this.parentTF.position;
         spineAnimation.gameObject.transform.SetParent(this.parentTF);
-        spineAnimation.gameObject.name = runtimeSDA.name.ToString();
+        spineAnimation.gameObject.name = runtimeSDA.name;
 
         curSpineAnimTF = spineAnimation.gameObject.transform;
         spineAnimation.skeletonDataAsset = runtimeSDA;
         spineAnimation.Initialize(true);
 
-        var AnimationState = spineAnimation.AnimationState;
-        var Skeleton = spineAnimation.skeleton;
         spineAnimation.loop = loopSingleAnim;
         anims = spineAnimation.skeletonDataAsset.GetSkeletonData(true).Animations;
         skins = spineAnimation.skeleton.Data.Skins;
@@ -211,7 +209,6 @@ public class SpineCreateControl42 : SpineControlBase
     }
     public override void CombineAnim(List<string> AnimNames)
     {
-        SkeletonData SkeletonData = spineAnimation.Skeleton.Data;
         // Clear every track first so tracks left from a longer earlier list stop playing.
         spineAnimation.AnimationState.SetEmptyAnimations(0f);
 
