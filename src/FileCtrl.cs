@@ -111,32 +111,32 @@ public class FileCtrl : MonoBehaviour
         // The unpack button is hidden for plain models and shown again only once a package starts
         // opening.
         unpackLpkBtn.SetActive(false);
-        Live2DModelConfig[] m_models = config.modelConfigs;
+        Live2DModelConfig[] models = config.modelConfigs;
         List<string> files = new List<string>();
-        if (m_models is not null && m_models.Length > 0)
+        if (models is not null && models.Length > 0)
         {
-            foreach (Live2DModelConfig m_model in m_models)
+            foreach (Live2DModelConfig model in models)
             {
-                files.Add(m_model.mocFile);
+                files.Add(model.mocFile);
             }
         }
-        UITree.PopulateList(files, (treeNode, toggleSetting_ToggleIsOn) =>
+        UITree.PopulateList(files, (treeNode, isHover) =>
         {
 
-            if (toggleSetting_ToggleIsOn)
+            if (isHover)
             {
-                string str = Path.GetExtension(treeNode.text.text);
-                if (str == ".moc" || str == ".moc3")
+                string extension = Path.GetExtension(treeNode.text.text);
+                if (extension == ".moc" || extension == ".moc3")
                 {
                     treeNode.togImg.gameObject.SetActive(true);
                     treeNode.togImg.sprite = this.live2dIcon;
                 }
-                else if (str == ".skel")
+                else if (extension == ".skel")
                 {
                     treeNode.togImg.gameObject.SetActive(true);
                     treeNode.togImg.sprite = this.spineIcon;
                 }
-                else if (str == ".lpk" || str == ".wpk")
+                else if (extension == ".lpk" || extension == ".wpk")
                 {
                     treeNode.togImg.gameObject.SetActive(true);
                     treeNode.togImg.sprite = this.lpkIcon;
@@ -148,10 +148,10 @@ public class FileCtrl : MonoBehaviour
                 // The state is parsed as an integer index. PopulateLpkCollectionEntry reads the
                 // same field as a position in the list it passed to PopulateList, so `files` must
                 // stay in modelConfigs order. A non-numeric state throws here.
-                int modelHandles = int.Parse(state);
+                int modelIndex = int.Parse(state);
                 // A true result means the selected model is a package that must be opened
                 // asynchronously. Otherwise its files are read directly from its model json.
-                if (ConfigController.Instance.OnSelectModel_i(modelHandles))
+                if (ConfigController.Instance.OnSelectModel_i(modelIndex))
                 {
                     // Any earlier load or unpack coroutine is stopped first. Otherwise it would
                     // keep polling the shared package progress and later fill the trees for a
@@ -171,7 +171,7 @@ public class FileCtrl : MonoBehaviour
 
     #region UnpackArchive
 
-    public IEnumerator __OpenLpk_LoadModel(ViewerConfig config, UITree uITree)
+    public IEnumerator __OpenLpk_LoadModel(ViewerConfig config, UITree tree)
     {
         // The first frame is skipped so the coroutine starts after the current click handler
         // returns.
@@ -183,7 +183,7 @@ public class FileCtrl : MonoBehaviour
         // and the tree is never filled.
         while (config.GetLpkLoderProces() < 1f)
         {
-            uITree.process.value = config.GetLpkLoderProces();
+            tree.process.value = config.GetLpkLoderProces();
             yield return null;
         }
         modelInPackageTree.gameObject.SetActive(false);
@@ -213,10 +213,10 @@ public class FileCtrl : MonoBehaviour
             list.Add(entry.Key);
         }
 
-        UITree.PopulateList(list, (treeNode, toggleSetting_ToggleIsOn) =>
+        UITree.PopulateList(list, (treeNode, isHover) =>
         {
 
-            if (!toggleSetting_ToggleIsOn)
+            if (!isHover)
             {
                 string state = treeNode.treeData.state;
                 string fileName = list[int.Parse(state)];
@@ -264,7 +264,7 @@ public class FileCtrl : MonoBehaviour
             }
         }
 
-        UITree.Inject(root, 1, nodeCallback1());
+        UITree.Inject(root, 1, nodeCallback());
     }
 
     public void PopulateRelatedFile(UITree UITree, string json)
@@ -310,7 +310,7 @@ public class FileCtrl : MonoBehaviour
             Array.Copy(this.config.currentModel.motionFiles, motionGather, motionGather.Length);
         if (this.config.currentModel.soundFiles is not null)
             Array.Copy(this.config.currentModel.soundFiles, soundGather, soundGather.Length);
-        UITreeData uITreeData = new UITreeData("MotionGroups", new List<UITreeData>(), 0);
+        UITreeData root = new UITreeData("MotionGroups", new List<UITreeData>(), 0);
         string modelJsonFile = this.config.currentModel.modelJsonFile;
 
         if (File.Exists(modelJsonFile))
@@ -328,17 +328,17 @@ public class FileCtrl : MonoBehaviour
                         string motionFile = settingJson.GetMotionFile(groupName, i);
                         string soundFile = settingJson.GetMotionSound(groupName, i);
                         string text = settingJson.GetMotionText(groupName, i);
-                        int num = FindIndexInFileArray(motionGather, Path.GetFileNameWithoutExtension(motionFile));
-                        int num2 = FindIndexInFileArray(soundGather, Path.GetFileNameWithoutExtension(soundFile));
-                        if (num >= 0)
+                        int motionIndex = FindIndexInFileArray(motionGather, Path.GetFileNameWithoutExtension(motionFile));
+                        int soundIndex = FindIndexInFileArray(soundGather, Path.GetFileNameWithoutExtension(soundFile));
+                        if (motionIndex >= 0)
                         {
                             // Files referenced by the model json are marked here, and only
                             // unmarked ones are listed under "--otherMotion" and "--otherSound".
-                            motionGather[num] = "inJson";
+                            motionGather[motionIndex] = "inJson";
                         }
-                        if (num2 >= 0)
+                        if (soundIndex >= 0)
                         {
-                            soundGather[num2] = "inJson";
+                            soundGather[soundIndex] = "inJson";
                         }
                         string state = CreateStateDictionary(motionFile, soundFile, text);
                         string key = Path.GetFileNameWithoutExtension(motionFile) ?? Path.GetFileNameWithoutExtension(soundFile) ?? Path.GetFileNameWithoutExtension(text);
@@ -347,51 +347,51 @@ public class FileCtrl : MonoBehaviour
                     }
                     if (motionGroupTree.ChildNodes.Count > 0)
                     {
-                        uITreeData.AddChild(motionGroupTree);
+                        root.AddChild(motionGroupTree);
                     }
                 }
             }
         }
 
-        UITreeData uITreeDatas = new UITreeData("--otherMotion", new List<UITreeData>(), 0);
+        UITreeData otherMotions = new UITreeData("--otherMotion", new List<UITreeData>(), 0);
         for (int i = 0; i < motionGather.Length; i++)
         {
             if (!string.IsNullOrEmpty(motionGather[i]) && motionGather[i] != "inJson")
             {
                 string state = CreateStateDictionary(motionGather[i], null, null);
-                uITreeDatas.AddChild(new UITreeData(Path.GetFileNameWithoutExtension(motionGather[i]), state, 0));
+                otherMotions.AddChild(new UITreeData(Path.GetFileNameWithoutExtension(motionGather[i]), state, 0));
             }
         }
 
-        if (uITreeDatas.ChildNodes.Count > 0)
+        if (otherMotions.ChildNodes.Count > 0)
         {
-            uITreeData.AddChild(uITreeDatas);
+            root.AddChild(otherMotions);
         }
 
-        UITreeData uITreeDatass = new UITreeData("--otherSound", new List<UITreeData>(), 0);
+        UITreeData otherSounds = new UITreeData("--otherSound", new List<UITreeData>(), 0);
         for (int i = 0; i < soundGather.Length; i++)
         {
             if (!string.IsNullOrEmpty(soundGather[i]) && soundGather[i] != "inJson")
             {
                 string state = CreateStateDictionary(null, soundGather[i], null);
-                uITreeDatass.AddChild(new UITreeData(Path.GetFileNameWithoutExtension(soundGather[i]), state, 0));
+                otherSounds.AddChild(new UITreeData(Path.GetFileNameWithoutExtension(soundGather[i]), state, 0));
             }
         }
 
-        if (uITreeDatass.ChildNodes.Count > 0)
+        if (otherSounds.ChildNodes.Count > 0)
         {
-            uITreeData.AddChild(uITreeDatass);
+            root.AddChild(otherSounds);
         }
 
-        UITree.Inject(uITreeData, 1, nodeCallback1());
+        UITree.Inject(root, 1, nodeCallback());
     }
 
-    private Action<UITreeNode, bool> nodeCallback1()
+    private Action<UITreeNode, bool> nodeCallback()
     {
-        return (UITreeNode treeNode, bool toggleSetting_ToggleIsOn) =>
+        return (UITreeNode treeNode, bool isHover) =>
         {
             //hover: motion soundFile + text + effect(lower? && pic?)
-            if (toggleSetting_ToggleIsOn)
+            if (isHover)
             {
                 string state = treeNode.treeData.state;
                 // A node whose state is an empty JSON object carries no file, so there is nothing

@@ -148,7 +148,7 @@ public class SpineControlBase
 
     }
 
-    public virtual void Add_SkeletonGrouph(GameObject obj, string skinName)
+    public virtual void Add_SkeletonGraphic(GameObject obj, string skinName)
     {
     }
 }

@@ -241,15 +241,15 @@ public class SpineCreateControl38 : SpineControlBase
         if (meshRenderer != null)
         {
             // materials returns copies, so the array is assigned back after editing.
-            Material[] sharedMaterialss = meshRenderer.materials;
-            for (int i = 0; i < sharedMaterialss.Length; i++)
+            Material[] materials = meshRenderer.materials;
+            for (int i = 0; i < materials.Length; i++)
             {
-                if (sharedMaterialss[i] != null)
+                if (materials[i] != null)
                 {
-                    sharedMaterialss[i].shader = shaders[shaderIndex];
+                    materials[i].shader = shaders[shaderIndex];
                 }
             }
-            meshRenderer.materials = sharedMaterialss;
+            meshRenderer.materials = materials;
         }
         spineAnimation.AnimationState.Update(0);
     }

@@ -231,15 +231,15 @@ public class SpineCreateControl40 : SpineControlBase
         if (meshRenderer != null)
         {
             // materials returns copies, so the edited array is assigned back.
-            Material[] sharedMaterialss = meshRenderer.materials;
-            for (int i = 0; i < sharedMaterialss.Length; i++)
+            Material[] materials = meshRenderer.materials;
+            for (int i = 0; i < materials.Length; i++)
             {
-                if (sharedMaterialss[i] != null)
+                if (materials[i] != null)
                 {
-                    sharedMaterialss[i].shader = shaders[shaderIndex];
+                    materials[i].shader = shaders[shaderIndex];
                 }
             }
-            meshRenderer.materials = sharedMaterialss;
+            meshRenderer.materials = materials;
         }
         spineAnimation.AnimationState.Update(0);
     }

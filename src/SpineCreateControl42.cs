@@ -41,9 +41,9 @@ public class SpineCreateControl42 : SpineControlBase
         {
             anims2.Add(anim.Name);
         }
-        foreach (var j in skins)
+        foreach (var skin in skins)
         {
-            skins2.Add(j.Name);
+            skins2.Add(skin.Name);
         }
         if (string.IsNullOrEmpty(selectedAnim) || !anims2.Contains(selectedAnim))
         {
@@ -270,15 +270,15 @@ public class SpineCreateControl42 : SpineControlBase
         float radio1 = 1f / Mathf.Abs(maxp.y - minp.y);
         // The measured bounds already include the current scale, so multiplying by it keeps the
         // result absolute.
-        float cur_nua_scal = spineAnimation.transform.localScale.y;
+        float curScaleY = spineAnimation.transform.localScale.y;
         // A mesh covering under a tenth of the view resets to scale 1 times radio2 instead of
         // blowing up.
         if (radio1 > 10f)
         {
             radio1 = 1f;
-            cur_nua_scal = 1f;
+            curScaleY = 1f;
         }
-        spineAnimation.transform.localScale = radio1 * radio2 * Vector3.one * cur_nua_scal;
+        spineAnimation.transform.localScale = radio1 * radio2 * Vector3.one * curScaleY;
         // Shift so the mesh bounds are centred on parentTF.
         spineAnimation.transform.position -= ms.bounds.center - parentTF.position;
     }
@@ -332,7 +332,7 @@ public class SpineCreateControl42 : SpineControlBase
         PlayNextAnimation();
     }
 
-    public override void Add_SkeletonGrouph(GameObject obj, string skinName)
+    public override void Add_SkeletonGraphic(GameObject obj, string skinName)
     {
 
         try

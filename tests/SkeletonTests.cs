@@ -285,8 +285,8 @@ public class SkeletonTests
     {
         var scene = Data.Load("42");
         var graphic = new GameObject("Graphic");
-        scene.spine.curControl.Add_SkeletonGrouph(graphic, "blue");
-        scene.spine.curControl.Add_SkeletonGrouph(new GameObject("Plain"), "default");
+        scene.spine.curControl.Add_SkeletonGraphic(graphic, "blue");
+        scene.spine.curControl.Add_SkeletonGraphic(new GameObject("Plain"), "default");
         Player.Frame();
         Assert.Equal("blue", graphic.GetComponent<Spine42.Unity.SkeletonGraphic>().Skeleton.Skin.Name);
         Assert.Null(scene.Find("Plain").GetComponent<Spine42.Unity.SkeletonGraphic>());
